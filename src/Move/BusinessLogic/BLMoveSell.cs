@@ -548,12 +548,12 @@ namespace BRARINO.Move.BusinessLogic
                         if (duinfo.GetInt32("get_sure") > 0) this.self.ThrowException("单据已登帐！");
                         if (duinfo.GetInt32("getchk_sure") == 0) this.self.ThrowException("单据已反审核！");
                         BLFormSureDomain fa = new BLFormSureDomain(this.self.Params, dbBase);
-                        fa.ChkSureMoveSellGet(EnumFormSureType.FormSure_UnGetSure, code, date, cmt);
+                        fa.ChkSureMoveSellGet(EnumFormSureType.FormSure_UnChkGetSure, code, date, cmt);
                         break;
                     case 4://反登帐
                         if (duinfo.GetInt32("get_sure") == 0) this.self.ThrowException("单据已反登帐！");
                         BLFormSureDomain fz = new BLFormSureDomain(this.self.Params, dbBase);
-                        fz.ChkSureMoveSellGet(EnumFormSureType.FormSure_UnChkGetSure, code, date, cmt);
+                        fz.ChkSureMoveSellGet(EnumFormSureType.FormSure_UnGetSure, code, date, cmt);
                         break;
                     default:
                         break;
