@@ -205,6 +205,7 @@ create table u_tmboxsub (
 
 -- ============================== 跨区调拨发货单 ==============================
 
+-- 合计：sh_nums 发货数量，msum 现价金额，mmum 发货方结算金额，bbsum 收货方结算金额（款式明细 get_s_price）
 create table u_msell (
     id varchar(50) primary key,
     states int default 0,
@@ -307,7 +308,8 @@ create table u_finan_price (
     operator1 varchar(50)
 );
 
--- 商户账目：跨区调拨发生额与余额
+-- 商户账目：merchant_id 为记账商户（b_merchant.parentid）；按已登帐跨区调拨单重算，
+-- msell_out 发货方结算金额，msell_in 收货方结算金额，balance = msell_out - msell_in
 create table u_merchant_account (
     merchant_id varchar(50) primary key,
     msell_out numeric(18,2) default 0,
