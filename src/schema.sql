@@ -400,7 +400,7 @@ create table u_form_refsub (
     kqfc_nums numeric(18,0) default 0
 );
 
--- 物流信息：code 为所属单据 id
+-- 物流信息：code 为所属单据 id（通知单、调拨单或跨区调拨单），dtime 物流日期
 create table u_logistics (
     id varchar(50) primary key,
     code varchar(50),
@@ -436,3 +436,51 @@ create table u_logistics (
 
 create view view_wms_states as
     select * from (values (0, '未下发'), (1, '已下发'), (2, '拣货中'), (3, '已完成')) as v(wms_states, wms_name);
+
+-- 临时信誉额度申请：cz_id 为通知单 id；未审核（chk_sure 0）或未过期（end_date 未过）时不允许删除通知单明细
+create table u_quotasp (
+    id varchar(50) primary key,
+    cz_id varchar(50) not null,
+    merchant_id varchar(50),
+    quota numeric(18,2) default 0,
+    chk_sure int default 0,
+    end_date date,
+    cr_date timestamp default now()
+);
+
+-- 店铺/仓库订货折扣：读入发货地/收货地订货折扣时用
+create table b_depot_dhdis (
+    depot_id varchar(50) primary key,
+    discount numeric(18,4) not null
+);
+
+-- 后台任务队列：params 为调用参数（JSON），states 0 待运行 / 1 完成 / -1 失败
+create table s_queue_task (
+    task_id int primary key,
+    api varchar(100) not null
+);
+insert into s_queue_task(task_id, api) values
+    (1022001001, 'business.moverz.plan.tomove.task'), (1022002001, 'business.moverz.plan.tomsell.task');
+
+create table s_queue (
+    id varchar(50) primary key,
+    task_id int not null,
+    title varchar(200),
+    params text,
+    states int default 0,
+    cr_date timestamp default now(),
+    run_date timestamp,
+    result varchar(500)
+);
+
+-- 批量单据操作日志：updateid 为所操作的单据 id，states 0 登帐 / 1 生成下级单据 / -1 失败
+create table u_batchbill_log (
+    bill_id varchar(50) primary key,
+    typename varchar(50),
+    updateid varchar(50),
+    msg varchar(1000),
+    states int,
+    cr_user varchar(50),
+    cr_date timestamp default now(),
+    data text
+);

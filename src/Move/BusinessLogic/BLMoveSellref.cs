@@ -124,7 +124,7 @@ namespace BRARINO.Move.BusinessLogic
                 }
 
                 // The new order id is taken before the transaction so it can be passed to the
-                // builder and later used as ord_id for the shipping record and in the final item
+                // builder and later used as code for the shipping record and in the final item
                 // query.
                 string newId = self.NewId;
                 db.BeginTransaction();
@@ -142,7 +142,7 @@ namespace BRARINO.Move.BusinessLogic
                     db.Insert("u_logistics", new
                     {
                         id = self.NewId,
-                        ord_id = newId,
+                        code = newId,
                         dtime = self.GetDate,
                         exp_name = sell_logistic.GetValue("exp_name"),
                         exp_number = sell_logistic.GetString("exp_number"),

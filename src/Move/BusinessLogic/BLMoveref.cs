@@ -115,13 +115,13 @@ namespace BRARINO.Move.BusinessLogic
                     db.Commit();
                     DbObject logistics = dal.GetLogistics(db, str);
                     // Delivery details are copied only when the notice has a logistics record. The
-                    // new record is linked to the new document through rela_id.
+                    // new record is linked to the new document through code.
                     if (logistics.Count > 0)
                     {
                         var item = new {
                             id = base.self.NewId,
-                            rela_id = id,
-                            cur_date = base.self.GetDate,
+                            code = id,
+                            dtime = base.self.GetDate,
                             exp_name = logistics.GetValue("exp_name"),
                             exp_number = logistics.GetString("exp_number"),
                             set_company = logistics.GetValue("set_company"),
@@ -147,8 +147,8 @@ namespace BRARINO.Move.BusinessLogic
                             exp_y_price = logistics.GetValue("exp_y_price"),
                             exp_capacity = logistics.GetValue("exp_capacity"),
                             comment = logistics.GetValue("comment"),
-                            uptime = base.self.GetDate,
-                            upuser = base.self.UserName
+                            create_time = base.self.GetDate,
+                            create_user = base.self.UserName
                         };
                         dal.AddLogisticeItem(db, item);
                     }

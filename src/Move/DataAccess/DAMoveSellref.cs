@@ -12,27 +12,27 @@ namespace BRARINO.Move.DataAccess
     {
         public DbPageTable QueryMovePlan(DbBase db, DbPageTable pgt, CloudParamEntity p)
         {
-            throw new NotImplementedException();
+            return DAMoveref.QueryPlans(db, pgt, p, 1);
         }
 
         public DbObject GetMovePlan(DbBase db, string id)
         {
-            throw new NotImplementedException();
+            return db.QueryObject("select * from u_moveplan where id=@id and d_type=1", new { id });
         }
 
         public bool existMsell(DbBase db, string planId)
         {
-            throw new NotImplementedException();
+            return db.ExecuteScalar("select 1 from u_msell where cz_id=@id", new { id = planId }) != null;
         }
 
         public DbObject GetLogistics(DbBase db, string planId)
         {
-            throw new NotImplementedException();
+            return new DAMoveref().GetLogistics(db, planId);
         }
 
         public DataTable GetMoveItem(DbBase db, string msellId)
         {
-            throw new NotImplementedException();
+            return DAMoveref.GetLines(db, "u_msellsub", msellId);
         }
     }
 }
