@@ -252,6 +252,7 @@ namespace Cloud.Public
             object value = GetValue(key);
             if (value == null) return DateTime.MinValue;
             if (value is DateTime time) return time;
+            if (value is DateOnly day) return day.ToDateTime(TimeOnly.MinValue);
             return Convert.ToDateTime(value, CultureInfo.InvariantCulture);
         }
     }
