@@ -173,7 +173,8 @@ create table u_movesub (
     get_discount numeric(18,4)
 );
 
--- 条码箱：cz_id 为所属单据（调拨单、合并发货单或差异单），d_type 0 调拨单 / 10 合并发货单
+-- 条码箱：cz_id 为所属单据（调拨单、合并发货单或差异单），d_type 0 调拨单 / 10 合并发货单；
+-- get_user 最后读入收货数量的人，cy_id 由此箱生成的收货差异单
 create table u_tmbox (
     id varchar(50) primary key,
     del int default 0,
@@ -190,6 +191,8 @@ create table u_tmbox (
     get_sure_name varchar(20),
     get_sure_date timestamp,
     get_sure_user varchar(50),
+    get_user varchar(50),
+    cy_id varchar(50),
     cr_date timestamp,
     cr_user varchar(50)
 );
@@ -436,3 +439,91 @@ create table u_logistics (
 
 create view view_wms_states as
     select * from (values (0, '未下发'), (1, '已下发'), (2, '拣货中'), (3, '已完成')) as v(wms_states, wms_name);
+
+-- ============================== 合并发货单与收货差异单 ==============================
+
+-- 合并发货单：把几张仓店调拨单合并发货，按箱收货（箱 d_type 10，cz_id 为合并发货单）
+create table u_movejh (
+    id varchar(50) primary key,
+    code varchar(50),
+    bill varchar(50),
+    setmerchant_id varchar(50),
+    setdepot_id varchar(50),
+    merchant_id varchar(50),
+    depot_id varchar(50),
+    setdate timestamp,
+    comment varchar(500),
+    sum_nums numeric(18,0) default 0,
+    sum_xmoney numeric(18,2) default 0,
+    createtime timestamp,
+    creator varchar(50),
+    sure int default 0,
+    sure_date timestamp,
+    sure_operator varchar(50),
+    getchk_sure int default 0,
+    getchk_date timestamp,
+    getchk_operator varchar(50),
+    get_sure int default 0,
+    getsure_date timestamp,
+    getsure_operator varchar(50),
+    get_comment varchar(500)
+);
+
+-- 合并发货单包含的调拨单：code 为合并发货单 id
+create table u_movejhsub (
+    id varchar(50) primary key,
+    code varchar(50) not null,
+    move_id varchar(50) not null
+);
+
+-- 收货差异单：cz_id 为调拨单或合并发货单，明细数量 = 装箱数量 - 收货数量
+create table u_outindentset (
+    id varchar(50) primary key,
+    sure int default 0,
+    code varchar(50),
+    bill varchar(50),
+    type_id varchar(20),
+    rettype int,
+    cz_id varchar(50),
+    cz_code varchar(50),
+    merchant_id varchar(50),
+    depot_id varchar(50),
+    setdepot_id varchar(50),
+    setmerchant_id varchar(50),
+    date timestamp,
+    sure_date timestamp,
+    order_date timestamp,
+    comment varchar(500),
+    iseffect int default 0,
+    fsliucheng int default 0,
+    billsourc int default 0,
+    znums numeric(18,0) default 0,
+    xpsums numeric(18,2) default 0,
+    spsums numeric(18,2) default 0,
+    cr_date timestamp,
+    cr_user varchar(50),
+    cr_name varchar(50)
+);
+
+create table u_outindentsetstyle (
+    id varchar(50) primary key,
+    code varchar(50) not null,
+    style_id varchar(50),
+    nums int,
+    x_price numeric(18,2),
+    discount numeric(18,4),
+    s_price numeric(18,2),
+    j_cost numeric(18,2)
+);
+
+create table u_outindentsetsub (
+    id varchar(50) primary key,
+    code varchar(50) not null,
+    style_code varchar(50) not null,
+    clothing_id varchar(50),
+    nums int,
+    x_price numeric(18,2),
+    discount numeric(18,4),
+    s_price numeric(18,2),
+    j_cost numeric(18,2)
+);

@@ -1,6 +1,7 @@
 // Stand-in for the platform: receiving steps of transfer bills (u_move).
 using System;
 using Cloud.Public;
+using Cloud.Public.BusinessLogic;
 
 namespace Cloud.Domain.BusinessLogic.business
 {
@@ -13,6 +14,29 @@ namespace Cloud.Domain.BusinessLogic.business
             this.db = db;
         }
 
-        public void ChkSureMoveGet(EnumFormSureType type, string id, DateTime date, string comment) { throw new NotImplementedException(); }
+        /// <summary>
+        /// 调拨单收货审核、反审核、登帐、反登帐（调用方已检查单据状态）。
+        /// </summary>
+        public void ChkSureMoveGet(EnumFormSureType type, string id, DateTime date, string comment)
+        {
+            string set;
+            switch (type)
+            {
+                case EnumFormSureType.调拨收货审核:
+                    set = "getchk_sure = 1, getchk_date = @date, getchk_operator = @op, get_comment = @comment";
+                    break;
+                case EnumFormSureType.调拨反收货审核:
+                    set = "getchk_sure = 0, getchk_date = null, getchk_operator = null";
+                    break;
+                case EnumFormSureType.调拨收货登帐:
+                    set = "get_sure = 1, getsure_date = @date, getsure_operator = @op, get_comment = @comment";
+                    break;
+                default:
+                    set = "get_sure = 0, getsure_date = null, getsure_operator = null";
+                    break;
+            }
+            db.Execute("update u_move set " + set + " where id = @id",
+                new { id, date = date == DateTime.MinValue ? DateTime.Now : date, op = ApiDispatcher.UserName, comment });
+        }
     }
 }

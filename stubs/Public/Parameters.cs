@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Cloud.Public
@@ -42,16 +43,19 @@ namespace Cloud.Public
             get { return Value; }
         }
 
+        [JsonIgnore]
         public int AsInt32
         {
             get { return ToInt32(); }
         }
 
+        [JsonIgnore]
         public bool AsBoolean
         {
             get { return new DbObject("v", Value).GetBoolean("v"); }
         }
 
+        [JsonIgnore]
         public DateTime AsDateTime
         {
             get { return ToDateTime(); }

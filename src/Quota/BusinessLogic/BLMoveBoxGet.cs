@@ -64,7 +64,7 @@ namespace BRARINO.Quota.BusinessLogic
                 {
                     db.BeginTransaction();
                     da.updateSub(db, new {
-                        nums = data.GetInt32("nums")
+                        get_nums = data.GetInt32("nums")
                     },new {
                         id = data.GetString("id"),
                     });
@@ -112,7 +112,7 @@ namespace BRARINO.Quota.BusinessLogic
                     db.BeginTransaction();
                     da.updateSub(db, new
                     {
-                        nums = n
+                        get_nums = n
                     }, new {
                         id=sub.GetString("id")
                     });
@@ -148,7 +148,7 @@ namespace BRARINO.Quota.BusinessLogic
                     {
                         db.BeginTransaction();
                         da.updateSub(db, new {
-                            nums=n2
+                            get_nums=n2
                         }, new {
                             id=clo.GetString("id")
                         });
@@ -322,8 +322,8 @@ namespace BRARINO.Quota.BusinessLogic
                             id = bid,
                             del = 0,
                             code = "TB"+self.NewId,
-                            cx_code =a.code,
-                            cx_id = a.id,
+                            cz_code = a.code,
+                            cz_id = a.id,
                             sellbox = s.GetString("sellbox"),
                             btype = 7,
                             depot_id = s.GetString("depot_id"),
@@ -410,8 +410,8 @@ namespace BRARINO.Quota.BusinessLogic
                         id = bid,
                         del = 0,
                         code = "TB" + self.NewId,
-                        cx_code = a.code,
-                        cx_id = a.id,
+                        cz_code = a.code,
+                        cz_id = a.id,
                         sellbox = s.GetString("sellbox"),
                         btype = 7,
                         depot_id = s.GetString("depot_id"),
