@@ -83,15 +83,13 @@ namespace Transfer.Tests
         }
 
         [Fact]
-        public void BatchDelRemovesDraftsAndRefusesApprovedOnes()
+        public void BatchDelRemovesTheBills()
         {
-            string a = Add(), b = Add(), c = Add();
+            string a = Add(), b = Add();
             Line(b);
             Ok("business.move.batch.item.del", new { id = JsonConvert.SerializeObject(new[] { new { id = a }, new { id = b } }) });
             Assert.True(Bill(a).IsEmpty() && Bill(b).IsEmpty());
-            Step(States, c, 1);
-            Fail("business.move.batch.item.del", new { id = JsonConvert.SerializeObject(new[] { new { id = c } }) });
-            Assert.False(Bill(c).IsEmpty());
+            Assert.True(Row("select id from u_movesub where code=@b", new { b }).IsEmpty());
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Cloud.DataService.BusinessLogic;
 using Cloud.Public;
+using Cloud.Public.BusinessLogic.domain;
 using Cloud.Public.DataAccess.system;
 using Cloud.Public.Entity;
 
@@ -31,8 +32,9 @@ select @id, 0, @code, bill, id, code, selltype, salestype, getselltype, 0,
     @now, @user_id, @user_name
 from u_moveplan where id=@plan_id", new { id, code, plan_id = planId, now = self.GetDate, user_id = self.UserId, user_name = self.UserName });
             AddLines(db, id, planId, self, "u_movestyle", "u_movesub");
-            db.Execute(@"update u_move set sum_nums = t.nums, sum_xmoney = t.xp
-from (select coalesce(sum(nums), 0) as nums, coalesce(sum(nums * x_price), 0) as xp from u_movesub where code = @id::varchar) t
+            db.Execute(@"update u_move set sum_nums = t.nums, sum_xmoney = t.xp, sum_jmoney = t.sp
+from (select coalesce(sum(nums), 0) as nums, coalesce(sum(nums * x_price), 0) as xp, coalesce(sum(nums * s_price), 0) as sp
+    from u_movesub where code = @id::varchar) t
 where id = @id::varchar", new { id });
             new DSMovePlan(self.Params).OvSureMove(db, planId);
         }
@@ -51,8 +53,7 @@ select @id, 0, @code, bill, id, code, salestype, selltype, getselltype, 0,
     @now, @user_id, @user_name
 from u_moveplan where id=@plan_id", new { id, code, plan_id = planId, now = self.GetDate, user_id = self.UserId, user_name = self.UserName });
             AddLines(db, id, planId, self, "u_msellstyle", "u_msellsub");
-            db.Execute(@"update u_msell set th_nums = (select coalesce(sum(nums), 0) from u_msellsub where code = @id::varchar)
-where id = @id::varchar", new { id });
+            new BLRefreshSummary().RefreshMsell(db, id);
             new DSMovePlan(self.Params).OvSureMsell(db, planId);
         }
 

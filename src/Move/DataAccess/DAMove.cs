@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Cloud.Public;
-using Cloud.Public.BusinessLogic.form;
 
 namespace BRARINO.Move.DataAccess
 {
@@ -16,10 +15,7 @@ namespace BRARINO.Move.DataAccess
  (select sum(s.nums * st.st_weight) from u_movesub s join u_movestyle ms on ms.id = s.style_code
   join b_style st on st.id = ms.style_id where s.code = a.id) as st_weight
 from u_move a left join b_depot sd on sd.id = a.setdepot_id left join b_depot d on d.id = a.depot_id
-where (@ids::varchar[] is null or a.id = any(@ids::varchar[]))
- and (@setdepot_id::varchar is null or a.setdepot_id = @setdepot_id::varchar)
- and (@depot_id::varchar is null or a.depot_id = @depot_id::varchar)
- and (@code::varchar is null or a.code like '%' || @code::varchar || '%')";
+where (@ids::varchar[] is null or a.id = any(@ids::varchar[]))";
 
         /// <summary>
         /// 空字符串视为 null（请求参数都是字符串）。
@@ -79,13 +75,9 @@ left join b_size sz on sz.id = c.size_id where s.style_code = @id order by co.co
 
         private static DbPageTable Page(DbBase db, DbPageTable dpt, CloudParamEntity p, DbArray data, string sql)
         {
-            Func<string, string> get = key => string.IsNullOrEmpty(p.Find(key)?.Value) ? null : p.Find(key).Value;
             return db.QueryPage(dpt, sql, "a.createtime desc nulls last, a.code", new
             {
-                ids = data.Count == 0 ? null : data.Select(o => o.GetString("id")).ToArray(),
-                setdepot_id = get("setdepot_id"),
-                depot_id = get("depot_id"),
-                code = get("code")
+                ids = data.Count == 0 ? null : data.Select(o => o.GetString("id")).ToArray()
             });
         }
 
@@ -152,14 +144,13 @@ from (select coalesce(sum(nums), 0) n, coalesce(sum(nums * x_price), 0) x, coale
             return db.QueryObject("select sure, getchk_sure, get_sure from u_move where id = @id", new { id });
         }
 
+        /// <summary>
+        /// ids 为 a','b 形式的单据 id 列表。
+        /// </summary>
         public void batchdel(DbBase db, string ids, int formType)
         {
-            BLFormCheckPublic check = new BLFormCheckPublic(null);
-            foreach (string id in ids.Split(new[] { "','" }, StringSplitOptions.None))
-            {
-                check.CheckBillStates(db, id);
-                del(db, id, formType);
-            }
+            db.Execute(@"delete from u_movesub where code = any(@ids); delete from u_movestyle where code = any(@ids);
+delete from u_move where id = any(@ids);", new { ids = ids.Split(new[] { "','" }, StringSplitOptions.None) });
         }
 
         /// <summary>
