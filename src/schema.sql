@@ -139,6 +139,7 @@ create table u_move (
     wms_states int default 0
 );
 
+-- 款式明细与尺码明细；跨区调拨单、调拨通知单的明细表同结构
 create table u_movestyle (
     id varchar(50) primary key,
     code varchar(50) not null,
@@ -257,39 +258,9 @@ create table u_msell (
     ov_sure int default 0
 );
 
-create table u_msellstyle (
-    id varchar(50) primary key,
-    code varchar(50) not null,
-    boxid varchar(50),
-    style_id varchar(50),
-    x_price numeric(18,2),
-    discount numeric(18,4),
-    s_price numeric(18,2),
-    nums int,
-    j_price numeric(18,2),
-    j_cost numeric(18,2),
-    comment varchar(500),
-    get_s_price numeric(18,2),
-    get_x_price numeric(18,2),
-    get_discount numeric(18,4)
-);
+create table u_msellstyle (like u_movestyle including all);
 
-create table u_msellsub (
-    id varchar(50) primary key,
-    code varchar(50) not null,
-    style_code varchar(50) not null,
-    clothing_id varchar(50),
-    nums int,
-    j_cost numeric(18,2),
-    j_price numeric(18,2),
-    x_price numeric(18,2),
-    discount numeric(18,4),
-    s_price numeric(18,2),
-    comment varchar(500),
-    get_s_price numeric(18,2),
-    get_x_price numeric(18,2),
-    get_discount numeric(18,4)
-);
+create table u_msellsub (like u_movesub including all);
 
 -- 复核改价记录：pid 为一次改价的批号，style_id 为款式明细 id
 create table u_finan_price (
@@ -364,39 +335,9 @@ create table u_moveplan (
     cr_name varchar(50)
 );
 
-create table u_moveplanstyle (
-    id varchar(50) primary key,
-    code varchar(50) not null,
-    boxid varchar(50),
-    style_id varchar(50),
-    x_price numeric(18,2),
-    discount numeric(18,4),
-    s_price numeric(18,2),
-    nums int,
-    j_price numeric(18,2),
-    j_cost numeric(18,2),
-    comment varchar(500),
-    get_s_price numeric(18,2),
-    get_x_price numeric(18,2),
-    get_discount numeric(18,4)
-);
+create table u_moveplanstyle (like u_movestyle including all);
 
-create table u_moveplansub (
-    id varchar(50) primary key,
-    code varchar(50) not null,
-    style_code varchar(50) not null,
-    clothing_id varchar(50),
-    nums int,
-    j_cost numeric(18,2),
-    j_price numeric(18,2),
-    x_price numeric(18,2),
-    discount numeric(18,4),
-    s_price numeric(18,2),
-    comment varchar(500),
-    get_s_price numeric(18,2),
-    get_x_price numeric(18,2),
-    get_discount numeric(18,4)
-);
+create table u_moveplansub (like u_movesub including all);
 
 -- 通知单已发数量：code 为通知单 id，mvfc_nums 仓店调拨已发，kqfc_nums 跨区调拨已发
 create table u_form_refsub (
