@@ -15,27 +15,23 @@ namespace Cloud.Domain.BusinessLogic.business
             DbObject bill = db.QueryObject("select sure, getchk_sure, get_sure from u_msell where id = @id", new { id });
             if (bill.IsEmpty()) throw new ResultException("单据不存在，不允许此操作！");
             bool chk = bill.GetInt32("getchk_sure") > 0, sure = bill.GetInt32("get_sure") > 0;
-            DateTime day = date == DateTime.MinValue ? DateTime.Now : date;
             switch (type)
             {
                 case EnumFormSureType.FormSure_GetChkSure:
                     if (bill.GetInt32("sure") == 0) throw new ResultException("单据未登帐，不允许收货审核！");
                     if (chk || sure) throw new ResultException("单据已收货审核，不允许此操作！");
-                    db.Update("u_msell", new { getchk_sure = 1, getchk_date = day, get_comment = comment }, new { id });
                     break;
                 case EnumFormSureType.FormSure_GetSure:
                     if (!chk || sure) throw new ResultException("单据未收货审核或已收货登帐，不允许收货登帐！");
-                    db.Update("u_msell", new { get_sure = 1, getsure_date = day, get_comment = comment }, new { id });
                     break;
                 case EnumFormSureType.FormSure_UnChkGetSure:
                     if (!chk || sure) throw new ResultException("单据未收货审核或已收货登帐，不允许反收货审核！");
-                    db.Update("u_msell", new { getchk_sure = 0, getchk_date = (object)null, getchk_operator = (object)null }, new { id });
                     break;
                 case EnumFormSureType.FormSure_UnGetSure:
                     if (!sure) throw new ResultException("单据未收货登帐，不允许反收货登帐！");
-                    db.Update("u_msell", new { get_sure = 0, getsure_date = (object)null, getsure_operator = (object)null }, new { id });
                     break;
             }
+            Receive("u_msell", type, id, date, comment);
         }
     }
 }

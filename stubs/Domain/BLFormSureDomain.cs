@@ -19,6 +19,14 @@ namespace Cloud.Domain.BusinessLogic.business
         /// </summary>
         public void ChkSureMoveGet(EnumFormSureType type, string id, DateTime date, string comment)
         {
+            Receive("u_move", type, id, date, comment);
+        }
+
+        /// <summary>
+        /// 写单据的收货状态列。
+        /// </summary>
+        private void Receive(string table, EnumFormSureType type, string id, DateTime date, string comment)
+        {
             string set;
             switch (type)
             {
@@ -35,7 +43,7 @@ namespace Cloud.Domain.BusinessLogic.business
                     set = "get_sure = 0, getsure_date = null, getsure_operator = null";
                     break;
             }
-            db.Execute("update u_move set " + set + " where id = @id",
+            db.Execute("update " + table + " set " + set + " where id = @id",
                 new { id, date = date == DateTime.MinValue ? DateTime.Now : date, op = ApiDispatcher.UserName, comment });
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the platform: checks before a transfer notice is posted.
 using System;
 using Cloud.Public;
+using Cloud.Public.DataAccess.form;
 using Cloud.Public.Domain.business;
 using Cloud.Public.Entity;
 
@@ -17,8 +18,7 @@ namespace Cloud.Public.BusinessLogic.form
         /// </summary>
         public void CheckLockzmDate(DbBase db, string depotId, DateTime date)
         {
-            DbObject depot = db.QueryObject("select lock_date from b_depot where id=@id", new { id = depotId });
-            if (depot.GetValue("lock_date") != null && date.Date <= depot.GetDateTime("lock_date").Date)
+            if (new BLFormCheckDomain().CheckDepotLock(db, depotId, date))
             {
                 throw new ResultException("单据日期已锁帐，不允许此操作！");
             }

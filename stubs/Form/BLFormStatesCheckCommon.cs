@@ -1,6 +1,7 @@
 // Stand-in for the platform: bill and lock-date check before a state change.
 using System;
 using Cloud.Public;
+using Cloud.Public.DataAccess.form;
 using Cloud.Public.Entity;
 
 namespace Cloud.Public.BusinessLogic.form
@@ -17,13 +18,12 @@ namespace Cloud.Public.BusinessLogic.form
         public void CheckForm(DbBase db, EnumFormType formType, DbObject form)
         {
             string table = formType == EnumFormType.FormType_GetMoveSell ? "u_msell" : "u_move";
-            DbObject bill = db.QueryObject(string.Format(@"select a.id, d.lock_date from {0} a
-left join b_depot d on d.id = a.depot_id where a.id = @id", table), new { id = form.GetString("id") });
+            DbObject bill = db.QueryObject("select depot_id from " + table + " where id = @id", new { id = form.GetString("id") });
             if (bill.IsEmpty())
             {
                 throw new ResultException("单据不存在，不允许此操作！");
             }
-            if (bill.GetValue("lock_date") != null && form.GetDateTime("date").Date <= bill.GetDateTime("lock_date").Date)
+            if (new BLFormCheckDomain().CheckDepotLock(db, bill.GetString("depot_id"), form.GetDateTime("date")))
             {
                 throw new ResultException("单据日期已锁帐，不允许此操作！");
             }
