@@ -101,5 +101,21 @@ insert into b_clothing(id, style_id, color_id, size_id, sku_code) values
             Exec("delete from s_sysparams where code=@code; insert into s_sysparams(code, value) values(@code, @value)",
                 new { code, value = on ? "1" : "0" });
         }
+
+        /// <summary>
+        /// Runs act with the parameter on and turns it off again, so no test depends on another's order.
+        /// </summary>
+        protected static void WithParam(string code, Action act)
+        {
+            SetParam(code, true);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                SetParam(code, false);
+            }
+        }
     }
 }

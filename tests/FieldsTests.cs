@@ -33,10 +33,11 @@ namespace Transfer.Tests
         [Fact]
         public void MoveQueryFieldsKeepWeightOnlyForListedMenuWithP1022005()
         {
-            SetParam("P1022005", true);
-            Assert.True(HasWeight("business.move.qfields.get", 1022005));
-            Assert.False(HasWeight("business.move.qfields.get", 3001018));
-            SetParam("P1022005", false);
+            WithParam("P1022005", () =>
+            {
+                Assert.True(HasWeight("business.move.qfields.get", 1022005));
+                Assert.False(HasWeight("business.move.qfields.get", 3001018));
+            });
             Assert.False(HasWeight("business.move.qfields.get", 1022005));
         }
 
@@ -61,21 +62,23 @@ namespace Transfer.Tests
         [Fact]
         public void MoveCrossFieldsFollowMenuPowerAndParameters()
         {
-            SetParam("P1022005", true);
-            var report = Report("business.move.sub.movefields.get", 1022003,
-                new { user_menu_power = new { byViewcost = true }, filter_styleattr_visible = "1" });
-            string[] fields = GroupFields(report);
-            Assert.Contains("tb.j_cost", fields);
-            Assert.Contains("tb.st_weight", fields);
-            Assert.Contains("tb.st_pitch", fields);
-            Assert.Equal("tb.sizeid", (string)report["cross_fields"][0]["Field"]);
-            Assert.Equal("tb.nums", (string)report["summany_fields"][0]["Field"]);
-            Assert.Equal("Query", (string)report["report_query"]);
+            WithParam("P1022005", () =>
+            {
+                var report = Report("business.move.sub.movefields.get", 1022003,
+                    new { user_menu_power = new { byViewcost = true }, filter_styleattr_visible = "1" });
+                string[] fields = GroupFields(report);
+                Assert.Contains("tb.j_cost", fields);
+                Assert.Contains("tb.st_weight", fields);
+                Assert.Contains("tb.st_pitch", fields);
+                Assert.Equal("tb.sizeid", (string)report["cross_fields"][0]["Field"]);
+                Assert.Equal("tb.nums", (string)report["summany_fields"][0]["Field"]);
+                Assert.Equal("Query", (string)report["report_query"]);
 
-            fields = GroupFields(Report("business.move.sub.movefields.get", 3001018, new { }));
-            Assert.DoesNotContain("tb.j_cost", fields);
-            Assert.DoesNotContain("tb.st_weight", fields);
-            Assert.DoesNotContain("tb.st_pitch", fields);
+                fields = GroupFields(Report("business.move.sub.movefields.get", 3001018, new { }));
+                Assert.DoesNotContain("tb.j_cost", fields);
+                Assert.DoesNotContain("tb.st_weight", fields);
+                Assert.DoesNotContain("tb.st_pitch", fields);
+            });
         }
 
         [Fact]

@@ -177,7 +177,7 @@ insert into u_tmboxsub(id, box_id, clothing_id, nums) values(@s1, @id, 'K1', 3),
 join u_outindentsetsub s on s.code = o.id join u_outindentsetstyle st on st.id = s.style_code
 join u_tmbox b on b.cz_id = o.id join u_tmboxsub bs on bs.box_id = b.id where o.code=@code", new { code });
             Assert.StartsWith("CY", code);
-            Assert.Equal(bill + " 1 100.00 80.00 K1 1 1 " + code + " 1", string.Join(" ", new[] { "cz_id", "znums", "xpsums", "spsums",
+            Assert.Equal(bill + " 1 90.00 45.00 K1 1 1 " + code + " 1", string.Join(" ", new[] { "cz_id", "znums", "xpsums", "spsums",
                 "clothing_id", "nums", "st_nums", "box_code", "box_nums" }.Select(o.GetString)));
             Assert.Equal(o.GetString("id"), BoxRow(box).GetString("cy_id"));
             Assert.Equal("已经生成过退货发货差异单据，不允许此操作！", Fail(Api + "sell.cynums.add", new { id = bill }));

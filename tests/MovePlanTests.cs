@@ -148,9 +148,7 @@ namespace Transfer.Tests
             Assert.Equal(1, Notice(id).GetInt32("chk_sure"));
             Ok("business.moveplan.states.edit", new { id, states = 3 });
             Assert.Equal(0, Notice(id).GetInt32("chk_sure"));
-            SetParam("P1022055", true);
-            Ok("business.moveplan.states.edit", new { id, states = 2, date = "2026-03-02", comment = "登" });
-            SetParam("P1022055", false);
+            WithParam("P1022055", () => Ok("business.moveplan.states.edit", new { id, states = 2, date = "2026-03-02", comment = "登" }));
             Assert.Equal((1, "登"), (Notice(id).GetInt32("sure"), Notice(id).GetString("sure_comment")));
             Ok("business.moveplan.states.edit", new { id, states = 4 });
             Assert.Equal(0, Notice(id).GetInt32("sure"));
@@ -178,7 +176,8 @@ namespace Transfer.Tests
             string id = Plan();
             Ok("business.moveplan.setdepot.dhdis.get", new { id });
             Assert.Equal(200m, Notice(id).GetDecimal("spsums"));
-            Assert.Equal(500, Call("business.moveplan.setdepot.dhdis.get", new { id = Plan(post: true) }).Code);
+            CloudDataEntity refused = Call("business.moveplan.setdepot.dhdis.get", new { id = Plan(post: true) });
+            Assert.Equal((500, "非草稿状态的单不允许操作！"), (refused.Code, refused.MessageInfo));
         }
 
         [Fact]
@@ -212,11 +211,11 @@ namespace Transfer.Tests
         {
             string move = Plan(), msell = Plan(1), posted = Plan(post: true);
             var ids = new[] { new { id = move }, new { id = msell }, new { id = posted } };
-            SetParam("P1001100", true);
-            SetParam("P1001109", false);
-            Assert.Equal(400, Call("business.moveplan.batch.sure.rabbitmq", new { ids }).Code);
-            SetParam("P1001109", true);
-            Assert.Contains("已排队 2 张", Ok("business.moveplan.batch.sure.rabbitmq", new { ids }).MessageInfo);
+            WithParam("P1001100", () =>
+            {
+                Assert.Equal(400, Call("business.moveplan.batch.sure.rabbitmq", new { ids }).Code);
+                WithParam("P1001109", () => Assert.Contains("已排队 2 张", Ok("business.moveplan.batch.sure.rabbitmq", new { ids }).MessageInfo));
+            });
             Assert.Equal(2, ProducterHelper.Consume());
             Assert.Equal((1, 1), (Notice(move).GetInt32("sure"), Notice(move).GetInt32("ov_sure")));
             Assert.False(Row("select id from u_move where cz_id=@move union all select id from u_msell where cz_id=@msell", new { move, msell }).IsEmpty());
@@ -240,8 +239,7 @@ namespace Transfer.Tests
             string id = Plan(post: true);
             Ok("business.moverz.tztomove.ref", new { id });
             Assert.Equal(1, Notice(id).GetInt32("ov_sure"));
-            SetParam("P1007005", true);
-            Ok("business.move.item.del", new { id = Row("select id from u_move where cz_id=@id", new { id }).GetString("id") });
+            WithParam("P1007005", () => Ok("business.move.item.del", new { id = Row("select id from u_move where cz_id=@id", new { id }).GetString("id") }));
             Assert.Equal(0, Notice(id).GetInt32("ov_sure"));
             Assert.Equal(0m, Row("select mvfc_nums from u_form_refsub where code=@id", new { id }).GetDecimal("mvfc_nums"));
         }

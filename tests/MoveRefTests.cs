@@ -70,11 +70,13 @@ namespace Transfer.Tests
         public void QueuedJobRunTwiceMakesOneBill()
         {
             string id = Plan(0, true);
+            Exec("update u_moveplan set backrate = 0.05 where id=@id", new { id });
             Ok("business.moverz.tztomove.ref", new { id, filter_schedule_run = true });
             Ok("business.moverz.tztomove.ref", new { id, filter_schedule_run = true });
             ScheduleTransHelper.RunPending();
             Ok("business.moverz.plan.tomove.task", new { id });
             Assert.Equal(1, BillCount(0, id));
+            Assert.Equal("0.8000 16.00", Row("select concat_ws(' ', discount, sum_backmoney) s from u_move where cz_id=@id", new { id }).GetString("s"));
         }
 
         [Fact]

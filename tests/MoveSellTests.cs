@@ -77,9 +77,7 @@ insert into b_depot(id, depotid, s_name, merchant_id, lock_date) values
         [Fact]
         public void AddIsRefusedWhileP1002013IsOn()
         {
-            SetParam("P1002013", true);
-            Refused(Call("business.msell.item.add", new { id = "x", setdepot_id = "D1", depot_id = "D3" }), "必须参照通知单");
-            SetParam("P1002013", false);
+            WithParam("P1002013", () => Refused(Call("business.msell.item.add", new { id = "x", setdepot_id = "D1", depot_id = "D3" }), "必须参照通知单"));
             string id = NewBill();
             Assert.StartsWith("KQ", Bill(id).GetString("code"));
             Assert.Equal("D3", Bill(id).GetString("depot_id"));
@@ -278,22 +276,23 @@ insert into b_depot(id, depotid, s_name, merchant_id, lock_date) values
         {
             string id = NewBill();
             AddLine(id);
-            SetParam("P1022005", true);
-            foreach (int menu in new[] { 2001009, 1022006, 1022005, 1022003 })
+            WithParam("P1022005", () =>
             {
-                string json = JsonConvert.SerializeObject(new { id, filter_styleattr_visible = true,
-                    user_menu_power = new { itemid = menu, byViewcost = true, byViewpirce = true } });
-                JObject define = JObject.Parse((string)ApiDispatcher.Invoke("business.move.sub.msellfields.get", json, menu).Data);
-                CloudDataEntity data = ApiDispatcher.InvokeReport("business.move.sub.msellfields.get", json, menu);
-                Assert.Equal(0, data.Code);
-                JArray rows = Rows(data);
-                Assert.Equal(2, rows.Count);
-                foreach (JToken field in define["group_fields"])
+                foreach (int menu in new[] { 2001009, 1022006, 1022005, 1022003 })
                 {
-                    Assert.True(rows[0][((string)field["Field"]).Substring(3)] != null, menu + ": " + field["Field"]);
+                    string json = JsonConvert.SerializeObject(new { id, filter_styleattr_visible = true,
+                        user_menu_power = new { itemid = menu, byViewcost = true, byViewpirce = true } });
+                    JObject define = JObject.Parse((string)ApiDispatcher.Invoke("business.move.sub.msellfields.get", json, menu).Data);
+                    CloudDataEntity data = ApiDispatcher.InvokeReport("business.move.sub.msellfields.get", json, menu);
+                    Assert.Equal(0, data.Code);
+                    JArray rows = Rows(data);
+                    Assert.Equal(2, rows.Count);
+                    foreach (JToken field in define["group_fields"])
+                    {
+                        Assert.True(rows[0][((string)field["Field"]).Substring(3)] != null, menu + ": " + field["Field"]);
+                    }
                 }
-            }
-            SetParam("P1022005", false);
+            });
             Assert.Contains(Rows(ApiDispatcher.InvokeReport("business.move.sub.msellfields.get",
                 JsonConvert.SerializeObject(new { id }), 1022003)), r => (int)r["nums"] == 3 && (decimal)r["getspsums"] == 270m);
         }

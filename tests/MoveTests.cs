@@ -65,8 +65,9 @@ namespace Transfer.Tests
         public void EditChangesHeaderAndIsRefusedOnceApproved()
         {
             string id = Add();
-            Ok("business.move.item.edit", new { id, setdepot_id = "D1", depot_id = "D3", comment = "改", backrate = "" });
-            Assert.Equal("D3改", Bill(id).GetString("depot_id") + Bill(id).GetString("comment"));
+            Line(id);
+            Ok("business.move.item.edit", new { id, setdepot_id = "D1", depot_id = "D3", comment = "改", backrate = "0.2" });
+            Assert.Equal("D3改80.00", Bill(id).GetString("depot_id") + Bill(id).GetString("comment") + Bill(id).GetString("sum_backmoney"));
             Step(States, id, 1);
             Assert.Equal("单据已审核，不允许此操作！", Fail("business.move.item.edit", new { id, setdepot_id = "D1", depot_id = "D2" }));
         }
@@ -172,8 +173,11 @@ namespace Transfer.Tests
         public void MovegetStatesEditRunsTheFourReceivingSteps()
         {
             string id = Add();
+            Exec(@"insert into b_depot(id, depotid, s_name, merchant_id, lock_date) values('DG', 'CK08', '锁帐店', 'M1', '2026-01-31') on conflict do nothing;
+update u_move set depot_id = 'DG' where id = @id", new { id });
             Step(States, id, 1, 2);
-            Assert.Null(Step(GetStates, id, 1, 3));
+            Ok(GetStates, new { id, states = 1 });
+            Assert.Null(Step(GetStates, id, 3));
             Assert.Equal("1 1 admin", Row("select concat_ws(' ', getchk_sure, get_sure, getsure_operator) s from u_move where id=@id", new { id }).GetString("s"));
             Assert.Equal("单据已收货，不允许此操作！", Step(States, id, 4));
             Assert.Null(Step(GetStates, id, 4, 2));
@@ -236,19 +240,6 @@ namespace Transfer.Tests
             CloudDataEntity r = Call(api, args);
             Assert.NotEqual(0, r.Code);
             return r.MessageInfo;
-        }
-
-        protected static void WithParam(string code, Action act)
-        {
-            SetParam(code, true);
-            try
-            {
-                act();
-            }
-            finally
-            {
-                SetParam(code, false);
-            }
         }
     }
 }

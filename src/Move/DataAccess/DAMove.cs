@@ -89,6 +89,7 @@ left join b_size sz on sz.id = c.size_id where s.style_code = @id order by co.co
         public void edit(DbBase db, object par, string id)
         {
             db.Update("u_move", Clean(par), new { id });
+            updatesummany(db, id);
         }
 
         /// <summary>
