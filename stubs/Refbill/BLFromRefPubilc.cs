@@ -32,11 +32,7 @@ select @id, 0, @code, bill, id, code, selltype, salestype, getselltype, 0,
     @now, @user_id, @user_name
 from u_moveplan where id=@plan_id", new { id, code, plan_id = planId, now = self.GetDate, user_id = self.UserId, user_name = self.UserName });
             AddLines(db, id, planId, self, "u_movestyle", "u_movesub");
-            db.Execute(@"update u_move a set sum_nums = t.nums, sum_xmoney = t.xp, sum_jmoney = t.sp,
-    discount = case when t.xp = 0 then 0 else round(t.sp / t.xp, 4) end, sum_backmoney = round(t.sp * coalesce(a.backrate, 0), 2)
-from (select coalesce(sum(nums), 0) as nums, coalesce(sum(nums * x_price), 0) as xp, coalesce(sum(nums * s_price), 0) as sp
-    from u_movesub where code = @id::varchar) t
-where a.id = @id::varchar", new { id });
+            new BLRefreshSummary().RefreshMove(db, id);
             new DSMovePlan(self.Params).OvSureMove(db, planId);
         }
 

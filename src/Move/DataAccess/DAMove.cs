@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Cloud.Public;
+using Cloud.Public.BusinessLogic.domain;
 
 namespace BRARINO.Move.DataAccess
 {
@@ -113,12 +114,7 @@ delete from u_move where id = @id;", new { id });
         /// </summary>
         public void updatesummany(DbBase db, string code)
         {
-            db.Execute(@"update u_movestyle ms set nums = coalesce((select sum(nums) from u_movesub s where s.style_code = ms.id), 0)
-where ms.code = @code;
-update u_move a set sum_nums = t.n, sum_xmoney = t.x, sum_jmoney = t.s,
- discount = case when t.x = 0 then 0 else round(t.s / t.x, 4) end, sum_backmoney = round(t.s * coalesce(a.backrate, 0), 2)
-from (select coalesce(sum(nums), 0) n, coalesce(sum(nums * x_price), 0) x, coalesce(sum(nums * s_price), 0) s
- from u_movesub where code = @code) t where a.id = @code;", new { code });
+            new BLRefreshSummary().RefreshMove(db, code);
         }
 
         public void delformlist(DbBase db, string id, string code)
