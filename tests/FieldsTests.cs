@@ -103,6 +103,8 @@ namespace Transfer.Tests
             Assert.DoesNotContain("tb.st_weight", plain);
             var report = Report("business.move.sub.msellfields.get", 1022005, new { });
             Assert.Equal("tb.nums", (string)report["summany_fields"][0]["Field"]);
+            var notice = Report("business.move.sub.msellfields.get", 1022005, priced)["group_fields"];
+            Assert.Equal(1, (int)notice.Single(f => (string)f["Field"] == "tb.getspsums")["Summany"]);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Cloud.Public;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -91,6 +93,31 @@ insert into u_tmboxsub(id, box_id, clothing_id, nums) values(@s1, @id, 'K1', 3),
                 JObject line = JObject.Parse((string)r.Data);
                 Assert.Equal("1 ST00101L 0 1", string.Join(" ", r.Tag, line["sku_code"], line["nums"], line["get_nums"]));
             });
+        }
+
+        [Fact]
+        public void ConcurrentScansOfOneItemAreAllCounted()
+        {
+            string bill = Bill(), box = Box(bill);
+            Action twoScansAtOnce = () =>
+            {
+                Task[] scans;
+                using (DbBase db = Db())
+                {
+                    // 另一会话锁住明细行，两次扫描都在等锁时才放开
+                    db.BeginTransaction();
+                    db.Execute("update u_tmboxsub set nums = nums where box_id=@box and clothing_id='K1'", new { box });
+                    scans = new[] { Task.Run(() => Scan(bill, box, "K1", 1)), Task.Run(() => Scan(bill, box, "K1", 1)) };
+                    Assert.True(SpinWait.SpinUntil(() => Row(@"select count(*) n from pg_stat_activity
+where wait_event_type = 'Lock' and datname = current_database()").GetInt32("n") == 2, 10000));
+                    db.Commit();
+                }
+                Task.WaitAll(scans);
+            };
+            twoScansAtOnce();
+            Assert.Equal(2, Got(box, "K1"));
+            WithParam("P1002024", twoScansAtOnce);
+            Assert.Equal(4, Got(box, "K1"));
         }
 
         [Fact]

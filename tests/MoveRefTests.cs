@@ -59,10 +59,13 @@ namespace Transfer.Tests
         public void ScheduledRefQueuesTaskThatMakesTheBill(string api, int dType)
         {
             string id = Plan(dType, true);
+            Exec("insert into u_logistics(id, code, get_name, exp_number) values(@l, @id, '王', 'SF2')", new { l = NewId(), id });
             Assert.Null(Ok(api, new { id, filter_schedule_run = true }).Data);
             Assert.Equal(0, BillCount(dType, id));
             Assert.True(ScheduleTransHelper.RunPending() >= 1);
             Assert.Equal(1, BillCount(dType, id));
+            Assert.Equal("王 SF2", Row("select concat_ws(' ', d.get_name, d.exp_number) s from " + Bills(dType)
+                + " a join u_logistics d on a.id = d.code where a.cz_id=@id", new { id }).GetString("s"));
             Assert.Equal(1, Row("select states from s_queue where params like '%' || @id || '%'", new { id }).GetInt32("states"));
         }
 

@@ -110,6 +110,14 @@ insert into b_depot(id, depotid, s_name, merchant_id, lock_date) values
             Ok("business.msell.batch.item.del", new { id = new[] { new { id = a }, new { id = b } } });
             Assert.True(Bill(a).IsEmpty() && Bill(b).IsEmpty());
             Assert.Equal(0, Row("select count(*) n from u_msellstyle where code=@b", new { b }).GetInt32("n"));
+            string draft = NewBill(), posted = NewBill(), plan = MovePlanTests.Plan(1, true);
+            Post(posted);
+            Refused(Call("business.msell.batch.item.del", new { id = new[] { new { id = draft }, new { id = posted } } }), "已登帐");
+            Assert.False(Bill(draft).IsEmpty() || Bill(posted).IsEmpty());
+            Ok("business.msellrz.tztomove.ref", new { id = plan });
+            string fromPlan = Row("select id from u_msell where cz_id=@plan", new { plan }).GetString("id");
+            WithParam("P1007006", () => Ok("business.msell.batch.item.del", new { id = new[] { new { id = fromPlan } } }));
+            Assert.Equal(0, MovePlanTests.Notice(plan).GetInt32("ov_sure"));
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace BRARINO.Move.BusinessLogic
 
                 DAMove da = new DAMove();
 
-                result.Data = string.Format("SELECT * FROM {0}", da.PatchSeachBillDetail(db, ids.ToString().Substring(0,ids.ToString().Length-1)));
+                result.Data = string.Format("SELECT * FROM {0}", da.PatchSeachBillDetail(db, ids.ToString().TrimEnd(',')));
                 
             }
 

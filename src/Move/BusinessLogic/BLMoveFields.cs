@@ -99,7 +99,7 @@ namespace BRARINO.Move.BusinessLogic
                 new CustomReportFields(1010, 0, "tb.discount", "折扣", 60,EnumFieldSummany.Grid,"",false,false,true,"",""),
                 new CustomReportFields(1011, 0, "tb.xpsums","现价金额",80,EnumFieldSummany.Summany,"",false,false,true,"",""),
                 new CustomReportFields(1012, 0, "tb.spsums","结算金额",80,EnumFieldSummany.Summany,"",false,false,true,"",""),
-                new CustomReportFields(1015, 0, "tb.seatid","仓位",80,EnumFieldSummany.Grid,"",true,true,false,"",""),
+                new CustomReportFields(1017, 0, "tb.seatid","仓位",80,EnumFieldSummany.Grid,"",true,true,false,"",""),
             });
             // The cost price and cost amount columns are added only for users whose menu power
             // allows viewing cost.

@@ -628,12 +628,20 @@ namespace BRARINO.Move.BusinessLogic
             {
                 DbArray ids = JsonHelper.JsonToDbArray(this.self.Get("id").Value);
                 // The ids are joined with "','" into an IN-list fragment; an empty list yields an
-                // empty string, which is rejected here. Unlike Del, no state check or plan
-                // give-back is done for each bill.
+                // empty string, which is rejected here. As in Del, each bill's state is checked and
+                // bills raised from a plan give their quantities back to it.
                 string in_id = sfStringHelper.GetArrayJoinStr(ids, "id", "','");
                 this.self.CheckStringParams("单据编号", in_id, true, EnumErrorCode.EC_Param_NotNull);
 
                 DAMoveSell da = new DAMoveSell();
+                BLFormCheckPublic fc = new BLFormCheckPublic(this.self.Params);
+                DbArray plans = new DbArray();
+                foreach (DbObject o in ids)
+                {
+                    fc.CheckBillStates(dbBase, o.GetString("id"));
+                    DbObject ddo = da.GetMSellPlanInfo(dbBase, o.GetString("id"));
+                    if (ddo != null) plans.Add(ddo);
+                }
 
                 dbBase.BeginTransaction();
 
@@ -641,6 +649,12 @@ namespace BRARINO.Move.BusinessLogic
 
                 BLFormTmBoxPublic bl = new BLFormTmBoxPublic();
                 bl.BatchDel(dbBase, in_id);
+
+                if (plans.Count > 0 && this.self.SystemParams.GetBoolean("P1007006"))
+                {
+                    DSMovePlan dsplan = new DSMovePlan(this.self.Params);
+                    foreach (DbObject ddo in plans) dsplan.OvSureMsell(dbBase, ddo.GetString("cz_id"));
+                }
 
                 dbBase.Commit();
             }

@@ -82,11 +82,20 @@ namespace BRARINO.Move.BusinessLogic
                 // the queued request carried in req_params.
                 self.Params.Set("filter_ref_sub", "True", CloudDataType.String);
 
-                // The order is built inside one transaction. Shipping details are not copied on
-                // this path, unlike the immediate path in Ref_Add.
+                // The order and the notice's shipping details are written inside one
+                // transaction, as in Ref_Add.
                 db.BeginTransaction();
                 BLFromRefPubilc BL = new BLFromRefPubilc();
                 BL.MoveSellRefMovePlan(db, newId, movePlanid, self);
+                DbObject sell_logistic = DAMSellRz.GetLogistics(db, movePlanid);
+                if (sell_logistic.Count > 0)
+                {
+                    sell_logistic["id"] = self.NewId;
+                    sell_logistic["code"] = newId;
+                    sell_logistic["dtime"] = sell_logistic["create_time"] = self.GetDate;
+                    sell_logistic["create_user"] = self.UserName;
+                    db.Insert("u_logistics", sell_logistic);
+                }
                 db.Commit();
             }
         }
@@ -130,10 +139,9 @@ namespace BRARINO.Move.BusinessLogic
                 db.BeginTransaction();
                 BLFromRefPubilc BL = new BLFromRefPubilc();
                 BL.MoveSellRefMovePlan(db, newId, forid,self);
-                db.Commit();
 
-                // Shipping details are read after Commit, so the u_logistics insert is outside the
-                // transaction. If that insert fails, the shipment order still exists without them.
+                // Shipping details are written in the same transaction, so the shipment order is
+                // saved with them or not at all.
                 var sell_logistic = DAMSellRz.GetLogistics(db, forid);
                 // When the notice has no shipping record, none is written. Text fields are copied
                 // with GetString and the rest with GetValue.
@@ -173,6 +181,7 @@ namespace BRARINO.Move.BusinessLogic
                         create_user = self.UserName
                     });
                 }
+                db.Commit();
 
                 // Returns the items of the order just created.
                 result.Data = JsonHelper.ModelToJson(DAMSellRz.GetMoveItem(db, newId));

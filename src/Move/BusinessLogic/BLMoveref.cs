@@ -69,10 +69,19 @@ namespace BRARINO.Move.BusinessLogic
                                 // way.
                                 base.self.Params.Set("filter_ref_sub", "True", CloudDataType.BoolType);
                                 string id = base.self.NewId;
-                                // The header and details of the new document are written in one
-                                // transaction. This path does not copy delivery details.
+                                // The header, details and the notice's delivery details are
+                                // written in one transaction, as Ref_Add does.
                                 db.BeginTransaction();
                                 new BLFromRefPubilc().MoveRefMovePlan(db, id, str, base.self);
+                                DbObject logistics = dal.GetLogistics(db, str);
+                                if (logistics.Count > 0)
+                                {
+                                    logistics["id"] = base.self.NewId;
+                                    logistics["code"] = id;
+                                    logistics["dtime"] = logistics["create_time"] = base.self.GetDate;
+                                    logistics["create_user"] = base.self.UserName;
+                                    dal.AddLogisticeItem(db, logistics);
+                                }
                                 db.Commit();
                             }
                         }
@@ -110,9 +119,8 @@ namespace BRARINO.Move.BusinessLogic
                     string id = base.self.NewId;
                     db.BeginTransaction();
                     new BLFromRefPubilc().MoveRefMovePlan(db, id, str, base.self);
-                    // Delivery details are copied after the commit, outside the transaction. If
-                    // that insert fails, the shipping document is already saved.
-                    db.Commit();
+                    // Delivery details are copied in the same transaction, so the shipping
+                    // document is saved with them or not at all.
                     DbObject logistics = dal.GetLogistics(db, str);
                     // Delivery details are copied only when the notice has a logistics record. The
                     // new record is linked to the new document through code.
@@ -152,6 +160,7 @@ namespace BRARINO.Move.BusinessLogic
                         };
                         dal.AddLogisticeItem(db, item);
                     }
+                    db.Commit();
                     // Returns the lines of the new shipping document.
                     result.Data = JsonHelper.ModelToJson<DataTable>(dal.GetMoveItem(db, id));
                 }

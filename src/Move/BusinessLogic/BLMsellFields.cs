@@ -135,7 +135,7 @@ namespace BRARINO.Move.BusinessLogic
                     new CustomReportFields(1010, 0, "tb.get_s_price", "收货结算价", 80, EnumFieldSummany.Group, "",
                         false, false,  true, "", ""),
 
-                    new CustomReportFields(1010, 0, "tb.getspsums", "收货金额", 80, EnumFieldSummany.Group, "",
+                    new CustomReportFields(1010, 0, "tb.getspsums", "收货金额", 80, EnumFieldSummany.Cross, "",
                         false, false,  true, "", "")
                     });
                 }

@@ -95,6 +95,8 @@ namespace BRARINO.Quota.BusinessLogic
                     throw new ResultException("单据已收货，不允许此操作！");
                 }
                 bool param = this.self.SystemParams.GetBoolean("P1002024");
+                // 读数与写回在同一事务内，明细行加锁，多人同时扫描依次累加
+                db.BeginTransaction();
                 if (!param)
                 {
                     DbObject sub = da.getBoxSub(db, box_id, data.GetString("clothing_id"));
@@ -109,7 +111,6 @@ namespace BRARINO.Quota.BusinessLogic
                     if (n > sub.GetInt32("nums")){
                         throw new ResultException(string.Format("超出当前箱装箱数量，装箱数量【{0}】已收货【{1}】本次扫描【{2}】！", sub.GetInt32("nums"), sub.GetInt32("get_nums"), data.GetInt32("nums")));
                     }
-                    db.BeginTransaction();
                     da.updateSub(db, new
                     {
                         get_nums = n
@@ -138,7 +139,6 @@ namespace BRARINO.Quota.BusinessLogic
                             nums =0,
                             get_nums=n2,
                         };
-                        db.BeginTransaction();
                         da.addSubClothing(db, a);
                         db.Commit();
                         result.Tag = 1;
@@ -146,7 +146,6 @@ namespace BRARINO.Quota.BusinessLogic
                     }
                     else
                     {
-                        db.BeginTransaction();
                         da.updateSub(db, new {
                             get_nums=n2
                         }, new {

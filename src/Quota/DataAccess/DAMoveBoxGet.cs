@@ -61,7 +61,7 @@ where a.sure = 1 and (@get_sure::int is null or a.get_sure = @get_sure::int)", "
 
         public DbObject getBoxSub(DbBase db, string boxId, string clothingId)
         {
-            return db.QueryObject("select * from u_tmboxsub where box_id = @boxId and clothing_id = @clothingId",
+            return db.QueryObject("select * from u_tmboxsub where box_id = @boxId and clothing_id = @clothingId for update",
                 new { boxId, clothingId });
         }
 
