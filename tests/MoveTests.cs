@@ -91,6 +91,14 @@ namespace Transfer.Tests
             Ok("business.move.batch.item.del", new { id = JsonConvert.SerializeObject(new[] { new { id = a }, new { id = b } }) });
             Assert.True(Bill(a).IsEmpty() && Bill(b).IsEmpty());
             Assert.True(Row("select id from u_movesub where code=@b", new { b }).IsEmpty());
+            string c = Add(), plan = MovePlanTests.Plan(0, true);
+            Step(States, c, 1);
+            Assert.Equal("单据已审核，不允许此操作！", Fail("business.move.batch.item.del", new { id = JsonConvert.SerializeObject(new[] { new { id = c } }) }));
+            Assert.False(Bill(c).IsEmpty());
+            Ok("business.moverz.tztomove.ref", new { id = plan });
+            string fromPlan = Row("select id from u_move where cz_id=@plan", new { plan }).GetString("id");
+            WithParam("P1007005", () => Ok("business.move.batch.item.del", new { id = JsonConvert.SerializeObject(new[] { new { id = fromPlan } }) }));
+            Assert.Equal(0, MovePlanTests.Notice(plan).GetInt32("ov_sure"));
         }
 
         [Fact]

@@ -566,6 +566,16 @@ get_s_price,get_x_price,get_discount)values(
                 self.CheckStringParams("单据编号", ids, true, 301);
                 DAMove pp = new DAMove();
 
+                //检查每张单据状态，并获取计划信息
+                BLFormCheckPublic blPublic = new BLFormCheckPublic(self.Params);
+                DbArray plans = new DbArray();
+                foreach (DbObject o in array)
+                {
+                    blPublic.CheckBillStates(dbo, o.GetString("id"));
+                    DbObject o_plan = pp.GetMovePlanInfo(dbo, o.GetString("id"));
+                    if (o_plan != null) plans.Add(o_plan);
+                }
+
                 dbo.BeginTransaction();
 
                 pp.batchdel(dbo, ids, (int)EnumFormType.移仓发货通知单);
@@ -573,6 +583,13 @@ get_s_price,get_x_price,get_discount)values(
                 //条码箱删除
                 BLFormTmBoxPublic tm = new BLFormTmBoxPublic();
                 tm.BatchDel(dbo, ids);
+
+                //计划单退回数量
+                if (plans.Count > 0 && self.SystemParams.GetBoolean("P1007005"))
+                {
+                    DSMovePlan p = new DSMovePlan(self.Params);
+                    foreach (DbObject o_plan in plans) p.OvSureMove(dbo, o_plan.GetString("cz_id"));
+                }
                 
                 dbo.Commit();
             }

@@ -820,11 +820,6 @@ namespace BRARINO.Move.BusinessLogic
                 //更新价格
                 da.update_u_finan_price(dbBase, idlist, code);//调拨单款式明细表
 
-                // The commit comes before the account recalculation, the summary refresh and the
-                // main-bill update, so those later writes are not part of the price transaction
-                // and can fail after the prices are already stored.
-                dbBase.Commit();
-
                 //计算客户账目表
                 BLMerchantAccount lma = new BLMerchantAccount();
                 // Accounts are recalculated for both the sending side's parentid and the receiving
@@ -841,6 +836,10 @@ namespace BRARINO.Move.BusinessLogic
                     selltype = rq.GetString("selltype"),
                     getselltype = rq.GetString("getselltype")
                 }, new { id = code });
+
+                // The account recalculation, the summary refresh and the main-bill update are part
+                // of the price transaction, so a failure in any of them stores no prices.
+                dbBase.Commit();
 
                 // The bill is read again after all updates, so the caller gets the refreshed
                 // totals and price types.
